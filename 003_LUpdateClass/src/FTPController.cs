@@ -12,7 +12,6 @@ using SharpCompress.Archives;
 using SharpCompress.Archives.Rar;
 using SharpCompress.Common;
 using System.ServiceModel;
-using Dorlevel.Framework.Utils.Extensions;
 
 namespace LUpdateClass
 {
@@ -201,7 +200,7 @@ namespace LUpdateClass
                     p.lbl = this.lbl;
                     p.Filename = FileName;
                     p.FileSize = (int)size;
-                    client.DownloadFile(LocalFileName, FileName,FtpLocalExists.Overwrite, FtpVerify.None, p);
+                    client.DownloadFile(LocalFileName, FileName,FtpLocalExists.Overwrite, FtpVerify.None, p.Report);
 
                     client.Disconnect();
                 }
