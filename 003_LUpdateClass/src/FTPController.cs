@@ -22,7 +22,7 @@ namespace LUpdateClass
     public class FtpController
     {
         #region Sınıf Değişkenleri
-        string ftpAdd = "https://download.logo.com.tr/Windows/NETSISERP/";
+        public string ftpAdd = "https://download.logo.com.tr/Windows/NETSISERP/";
         string jsonFile = "files.json";
         string ftpUserName = "";
         string ftpPass = "";
@@ -121,9 +121,10 @@ namespace LUpdateClass
         public List<PackageFile> ListFiles()
         {
             using (WebClient client = new WebClient())
+            using (StreamReader reader = new StreamReader(client.OpenRead(ftpAdd + this.jsonFile)))
             {
 
-                JSONFileStructure jsonFile = JsonConvert.DeserializeObject<JSONFileStructure>(new StreamReader(client.OpenRead(ftpAdd + this.jsonFile)).ReadToEnd(), new JsonSerializerSettings
+                JSONFileStructure jsonFile = JsonConvert.DeserializeObject<JSONFileStructure>(reader.ReadToEnd(), new JsonSerializerSettings
                 {
                     DateFormatString = "dd/MM/yyyy"
                 });
@@ -177,13 +178,13 @@ namespace LUpdateClass
                         lbl.Text = "İndiriliyor : " + FileName;
                     }));
                 }
-                IPHostEntry hostEntry = Dns.GetHostEntry("download.logo.com.tr");
+                IPHostEntry hostEntry = Dns.GetHostEntry(new Uri(ftpAdd).Host);
                 using (var client = new FtpClient())
                 {
                     client.Host = hostEntry.AddressList[0].ToString();
                     if (ftpUserName != "") client.Credentials = new NetworkCredential(ftpUserName, ftpPass);
                     client.Connect();
-                    client.SetWorkingDirectory("/Windows/NETSISERP");
+                    client.SetWorkingDirectory(new Uri(ftpAdd).AbsolutePath);
 
                     Int64 size = client.GetFileSize(FileName);
                     if (pb != null)
@@ -200,7 +201,8 @@ namespace LUpdateClass
                     p.lbl = this.lbl;
                     p.Filename = FileName;
                     p.FileSize = (int)size;
-                    client.DownloadFile(LocalFileName, FileName,FtpLocalExists.Overwrite, FtpVerify.None, p.Report);
+                    if (client.DownloadFile(LocalFileName, FileName,FtpLocalExists.Overwrite, FtpVerify.None, p.Report) == FtpStatus.Failed)
+                        return false;
 
                     client.Disconnect();
                 }
