@@ -131,7 +131,7 @@ public class UpdateTests : IClassFixture<UpdateHost>
         List<PackageFile> rows = controller.ListFiles();
         Assert.Equal(new[] { "9.0.3.1", "9.0.1.3" }, rows.Select(r => r.FileVersion));
         Assert.Equal("Set+Patch", rows[0].FileTypeStr);
-        Assert.Equal(new[] { "Archive/9_0_3_1.rar", "Archive/9_0_3_0.rar" }, rows[0].Files);
+        Assert.Equal(new[] { "Archive/9_0_3_0.rar", "Archive/9_0_3_1.rar" }, rows[0].Files);
         Assert.Equal(3f, rows[0].FileSizeKB);
         Assert.Equal("Tıklayın...", rows[0].DocumentURLMessage);
         Assert.Equal("Patch", rows[1].FileTypeStr);
@@ -164,8 +164,8 @@ public class UpdateTests : IClassFixture<UpdateHost>
     public void UpdateWithDownloadUnpacksEveryArchiveOfTheNewestPackage()
     {
         host.Serve(Package("9.0.5.0", 2048), Package("9.0.5.1", 1024));
-        host.Rar("9_0_5_0", "9_0_5_0\\set.txt", "set");
-        host.Rar("9_0_5_1", "9_0_5_1\\patch.txt", "patch");
+        host.Rar("9_0_5_0", "9_0_5_0\\app.txt", "set");
+        host.Rar("9_0_5_1", "9_0_5_0\\app.txt", "patch");
         using (var form = new Form())
         {
             FtpController controller = host.Controller();
@@ -178,10 +178,9 @@ public class UpdateTests : IClassFixture<UpdateHost>
             UpdateResult result = controller.UpdateDorlevel(true);
             Assert.Equal(Result.Downloaded, result._Result);
             Assert.Equal("9.0.5.1", result.FileVersion);
-            Assert.Equal("set", File.ReadAllText(Path.Combine(host.Root, "9_0_5_0", "set.txt")));
-            Assert.Equal("patch", File.ReadAllText(Path.Combine(host.Root, "9_0_5_1", "patch.txt")));
+            Assert.Equal("patch", File.ReadAllText(Path.Combine(host.Root, "9_0_5_0", "app.txt")));
             Assert.False(File.Exists(Path.Combine(host.Root, "9_0_5_0.rar")) || File.Exists(Path.Combine(host.Root, "9_0_5_1.rar")));
-            Assert.Equal("Açılıyor : 9_0_5_0.rar", controller.lbl.Text);
+            Assert.Equal("Açılıyor : 9_0_5_1.rar", controller.lbl.Text);
             Assert.Equal(controller.pb.Maximum, controller.pb.Value);
             Assert.Equal(ProgressBarStyle.Marquee, controller.pb.Style);
         }

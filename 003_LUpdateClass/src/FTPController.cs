@@ -104,7 +104,7 @@ namespace LUpdateClass
             {
                 if (list[i].VersionInfo.Major == list[i + 1].VersionInfo.Major && list[i].VersionInfo.Minor == list[i + 1].VersionInfo.Minor && list[i].VersionInfo.Build == list[i + 1].VersionInfo.Build && (list[i].VersionInfo.Major != this.EphesusVersionInfo.Major || list[i].VersionInfo.Minor != this.EphesusVersionInfo.Minor || list[i].VersionInfo.Build != this.EphesusVersionInfo.Build))
                 {
-                    list[i + 1].Files.AddRange(list[i].Files);
+                    list[i + 1].Files.InsertRange(0, list[i].Files);
                     list[i + 1].FileType = FileTypes.ftSetPatch;
                     list[i + 1].DocumentURL = list[i].DocumentURL;
                     if (list[i + 1].DocumentURL != null)
