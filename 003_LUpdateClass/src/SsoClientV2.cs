@@ -72,6 +72,7 @@ namespace LUpdateClass
 
             var channelFactory = new ChannelFactory<ISsoServiceImpl>(netTcp, new EndpointAddress(addr));
             var _serviceImpl = channelFactory.CreateChannel();
+            ((ICommunicationObject)_serviceImpl).Closed += delegate { channelFactory.Abort(); };
 
             if (operationTimeout.HasValue)
                 ((IContextChannel)_serviceImpl).OperationTimeout = operationTimeout.Value;
