@@ -25,7 +25,7 @@ namespace LUpdateClass
     public class PackageFile
     {
         private string[] FileTypesStr = { "Set", "Patch", "Set+Patch" };
-        private FileTypes _FileType = new FileTypes();
+        private FileTypes _FileType = FileTypes.ftSet;
 
         public string FilePath { get; set; }
         public float FileSizeKB { get; set; }

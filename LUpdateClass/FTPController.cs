@@ -11,7 +11,6 @@ using FluentFTP;
 using SharpCompress.Archives;
 using SharpCompress.Archives.Rar;
 using SharpCompress.Common;
-using System.ServiceModel;
 
 namespace LUpdateClass
 {
@@ -40,7 +39,7 @@ namespace LUpdateClass
         public FtpController()
         {
            
-            string val = LUpdateClass.FtpController.GetDorlevelProgramDizin();
+            string val = GetDorlevelProgramDizin();
             this.localPath = Path.Combine(val, this.localPath);
             val += "/ephesus.exe";
             this.EphesusVersion = FileVersionInfo.GetVersionInfo(val).FileVersion;
@@ -62,7 +61,7 @@ namespace LUpdateClass
                         object value = registryKey.GetValue("ProgramDizini");
                         if (value != null)
                         {
-                            result = (value as string);
+                            result = value as string;
                         }
                     }
                 }
@@ -99,7 +98,7 @@ namespace LUpdateClass
         }
         private void MergeFiles(List<PackageFile> list)
         {
-            list.Sort((PackageFile emp1, PackageFile emp2) => (emp1.VersionInfo.CompareTo(emp2.VersionInfo)));
+            list.Sort((PackageFile emp1, PackageFile emp2) => emp1.VersionInfo.CompareTo(emp2.VersionInfo));
             for (int i = 0; i < list.Count - 1; i++)
             {
                 if (list[i].VersionInfo.Major == list[i + 1].VersionInfo.Major && list[i].VersionInfo.Minor == list[i + 1].VersionInfo.Minor && list[i].VersionInfo.Build == list[i + 1].VersionInfo.Build && (list[i].VersionInfo.Major != this.EphesusVersionInfo.Major || list[i].VersionInfo.Minor != this.EphesusVersionInfo.Minor || list[i].VersionInfo.Build != this.EphesusVersionInfo.Build))
@@ -116,7 +115,7 @@ namespace LUpdateClass
                     i--;
                 }
             }
-            list.Sort((PackageFile emp1, PackageFile emp2) => (emp2.VersionInfo.CompareTo(emp1.VersionInfo)));
+            list.Sort((PackageFile emp1, PackageFile emp2) => emp2.VersionInfo.CompareTo(emp1.VersionInfo));
         }
         public List<PackageFile> ListFiles()
         {
@@ -154,7 +153,7 @@ namespace LUpdateClass
                         {
                             emp.Disabled = true;
                         }
-                        list.Add(emp); ;
+                        list.Add(emp);
                     }
                 }
                 this.MergeFiles(list);
@@ -216,8 +215,7 @@ namespace LUpdateClass
 
         public bool DecompressFile(string Filename)
         {
-            string LocalFileName = Filename;
-            LocalFileName = LocalFileName.Replace("Archive/", "");
+            string LocalFileName = Filename.Replace("Archive/", "");
             try
             {
                 if (lbl != null)
@@ -242,7 +240,7 @@ namespace LUpdateClass
                 {
                     foreach (var entry in archive.Entries.Where(entry => !entry.IsDirectory))
                     {
-                        entry.WriteToDirectory(this.localPath, new SharpCompress.Common.ExtractionOptions()
+                        entry.WriteToDirectory(this.localPath, new ExtractionOptions()
                         {
                             ExtractFullPath = true,
                             Overwrite = true,
@@ -265,15 +263,13 @@ namespace LUpdateClass
                 List<PackageFile> list = ListFiles();
                 if (!list.isAssigned() || list.Count == 0)
                 {
-                    UpdateResult a = new UpdateResult { _Result = Result.NotAvailable, Mesaj = "Güncelleme bulunamadı.", FileVersion = "" };
-                    return a;
+                    return new UpdateResult { _Result = Result.NotAvailable, Mesaj = "Güncelleme bulunamadı.", FileVersion = "" };
                 }
                 int ni = FindNewestFile(list);
                 PackageFile pf = list[ni];
                 if (Download == false)
                 {
-                    UpdateResult MinVersion = new UpdateResult { _Result = Result.Available, Mesaj = "", FileVersion = pf.FileVersion };
-                    return MinVersion;
+                    return new UpdateResult { _Result = Result.Available, Mesaj = "", FileVersion = pf.FileVersion };
                 }else
                 return InnerDownload(list[ni]);
 
@@ -327,8 +323,7 @@ namespace LUpdateClass
             public int FileSize;
             public void Report(FtpProgress value)
             {
-                double downloaded = 0;
-                downloaded = FileSize * value.Progress / 100;
+                double downloaded = FileSize * value.Progress / 100;
                 if (pb != null)
                 {
                     pb.Invoke(new MethodInvoker(delegate
