@@ -482,7 +482,10 @@ namespace Dorlevel.EFatura.DataObjects
         /// Rows are tagged with USERID so that DeleteTmpEntegEFat clears only one user's rows and
         /// leaves other users' rows in place.
         /// </summary>
-        public static readonly string InsertTmpEntegEFat = "INSERT INTO {0}TBLENTEGEFAT\n                            (ZARFID,UUID,USERID) \n                            VALUES\n                            (@ZARFID,@UUID,@USERID)";
+        public static readonly string InsertTmpEntegEFat = @"INSERT INTO {0}TBLENTEGEFAT
+                            (ZARFID,UUID,USERID) 
+                            VALUES
+                            (@ZARFID,@UUID,@USERID)";
         public static readonly string DeleteTmpEntegEFat = "DELETE FROM {0}TBLENTEGEFAT WHERE USERID=@USERID";
     }
 }
